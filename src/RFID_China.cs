@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using DLL;
@@ -31,6 +32,7 @@ namespace UHFReader
         public string _estatus { get; set; }
         public string _iP { get; set; }
         public string _tCP { get; set; }
+        public List<string> _tags { get; set; } = new List<string>();
 
         public void Conectar()
         {
@@ -49,6 +51,20 @@ namespace UHFReader
             }
             else {
                 _estatus = String.Format("{0}", "Falla conexion RFID_China");
+            }
+        }
+
+        public void Desconectar()
+        {
+            _estatusID = SocketDisConnect();
+
+            if (_estatusID == 0)
+            {
+                ConnectFlag = 0;
+                _estatus = String.Format("{0}", "Conexion RFID_China cerrada");
+            }
+            else {
+                _estatus = String.Format("{0}", "Falla desconexion RFID_China");
             }
         }
 
@@ -108,6 +124,7 @@ namespace UHFReader
         //Read all tags in range
         public void EPCMultiTagRead() 
         {
+           _tags.Clear();
            int fCmdRet = 0;
            int iTagCount = 0;
            int i;
@@ -175,6 +192,7 @@ namespace UHFReader
                                System.Array.Copy(Data[i].Data, (12 + epcLength + FlagIndex), data, 0, TidLength);
                                TStr = ByteToHexStr(data, TidLength);
                                String RES = ByteToHexStr(data, TidLength);
+                               _tags.Add(String.Format("{0} {1}", Tag, RES));
                                // Clears the shared scratch buffer so a shorter copy for the next
                                // tag does not leave old bytes behind.
                                System.Array.Clear(data, 0, 100);
