@@ -80,20 +80,21 @@ namespace UHFReader
 
         private int SocketConnect()
         {
-            // Returns -2 for an empty address or port and -3 for an unparsable address, before any
-            // socket is opened; a nonnumeric port throws from Convert.ToInt32.
+            // Returns -2 for an empty address or port and -3 for an unparsable address or port,
+            // before any socket is opened.
             if (_iP == "" || _tCP == "")
             {
                 return -2;
             }
 
             IPAddress KK1;
-            if (!IPAddress.TryParse(_iP, out KK1))
+            int port;
+            if (!IPAddress.TryParse(_iP, out KK1) || !int.TryParse(_tCP, out port))
             {
                 return -3;
             }
  
-            if (rfid_sp.Socket_ConnectSocket(ref sockClient, _iP, Convert.ToInt32(_tCP)) == 0)
+            if (rfid_sp.Socket_ConnectSocket(ref sockClient, _iP, port) == 0)
                 return 0;
             else
                 return -1;

@@ -36,7 +36,7 @@ namespace DLL
             {
                 sock.Connect(ip, port);
             }
-            catch (SocketException)
+            catch (Exception e) when (e is SocketException || e is ArgumentOutOfRangeException)
             {
                 sock.Close();
                 return -1;
