@@ -87,9 +87,9 @@ namespace UHFReader
                 return -2;
             }
 
-            IPAddress KK1;
+            IPAddress address;
             int port;
-            if (!IPAddress.TryParse(_iP, out KK1) || !int.TryParse(_tCP, out port))
+            if (!IPAddress.TryParse(_iP, out address) || !int.TryParse(_tCP, out port))
             {
                 return -3;
             }
