@@ -70,10 +70,7 @@ namespace UHFReader
 
         private int ConnectReader()
         {
-            int fFlag;
-            fFlag = SocketConnect();
-
-            return fFlag;
+            return SocketConnect();
         }
 
         #region   CONNECT
@@ -166,14 +163,14 @@ namespace UHFReader
            // Word counts are in 16-bit words, so 4 words give 8 bytes of TID.
            TidLength = From.TidWordCnt * 2;
 
-           fResult = rfid_sp.GEN2_MultiTagRead(CS, From, ref fCmdRet, (byte)0xFF);
+           fResult = rfid_sp.GEN2_MultiTagRead(CS, From, ref fCmdRet, 0xFF);
            if (fResult == 0)
            {
                // Tag data is fetched from the reader buffer only when the multi-read call succeeds
                // and fCmdRet is nonzero.
                if (fCmdRet != 0)
                {
-                   fResult = rfid_sp.BufferM_GetTagData(CS, ref iTagCount, Data, (byte)0xFF);
+                   fResult = rfid_sp.BufferM_GetTagData(CS, ref iTagCount, Data, 0xFF);
                    if (fResult == 0)
                    {
                        for (i = 0; i < iTagCount; i++)
@@ -184,7 +181,6 @@ namespace UHFReader
                                                       Data[i].Data[1], Data[i].Data[2], Data[i].Data[3], Data[i].Data[4], Data[i].Data[5],
                                                       Data[i].Data[6], Data[i].Data[7], Data[i].Data[8], Data[i].Data[9],
                                                       Data[i].Data[10], Data[i].Data[11]);
-                           String Tag = MultiBufID;
                            if (TidLength != 0)
                            {
                                // TID bytes follow the fixed 12-byte EPC prefix; epcLength and
@@ -192,8 +188,7 @@ namespace UHFReader
                                // takes TidLength (8) bytes.
                                System.Array.Copy(Data[i].Data, (12 + epcLength + FlagIndex), data, 0, TidLength);
                                TStr = ByteToHexStr(data, TidLength);
-                               String RES = ByteToHexStr(data, TidLength);
-                               _tags.Add(String.Format("{0} {1}", Tag, RES));
+                               _tags.Add(String.Format("{0} {1}", MultiBufID, TStr));
                                // Clears the shared scratch buffer so a shorter copy for the next
                                // tag does not leave old bytes behind.
                                System.Array.Clear(data, 0, 100);
