@@ -50,11 +50,12 @@ namespace Reader
                 if (request[0] == "INV")
                 {
                     records.Clear();
+                    bool withTid = (Convert.ToInt32(request[1]) & 0x04) != 0;
+                    int tidStart = Convert.ToInt32(request[6]) * 4, tidLength = Convert.ToInt32(request[7]) * 4;
                     foreach (string tag in tags)
                     {
                         string[] banks = tag.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                        string tid = (Convert.ToInt32(request[1]) & 0x04) == 0 ? ""
-                            : banks[1].Substring(Convert.ToInt32(request[6]) * 4, Convert.ToInt32(request[7]) * 4);
+                        string tid = withTid ? banks[1].Substring(tidStart, tidLength) : "";
                         records.Add(banks[0] + tid);
                     }
                     output.WriteLine(records.Count);
